@@ -119,6 +119,7 @@ namespace melsafen
             // UseAuthentication sits after UseRouting and before UseAuthorization, so the user is
             // known before endpoint policies are checked.
             app.UseRouting();
+            app.UseCors("CorsPolicy");
             //jwt token
             app.UseAuthentication();
 

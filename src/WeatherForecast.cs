@@ -8,11 +8,7 @@ namespace melsafen
 
         public int TemperatureC { get; set; }
 
-        /// <summary>
-        /// This divides by 0.5556 instead of multiplying by 1.8. For example, 20°C gives 32 +
-        /// (int)35.99 = 67.
-        /// </summary>
-        public int TemperatureF => 32 + (int)(TemperatureC / 0.5556);
+        public int TemperatureF => 32 + (int)(TemperatureC * 1.8);
 
         public string Summary { get; set; }
     }

@@ -292,14 +292,14 @@ namespace melsafen.Controllers
 
             if (employee.isOnJob == true)
             {
-                sqlCommand += $"UPDATE tb_user SET area = '{Escape(employee.area)}', dep = '{Escape(employee.department)}', tb_unit = '{Escape(employee.unit)}', authority = '{Escape(employee.authority)}', " +
+                sqlCommand += $"UPDATE tb_user SET tb_area = '{Escape(employee.area)}', dep = '{Escape(employee.department)}', tb_unit = '{Escape(employee.unit)}', authority = '{Escape(employee.authority)}', " +
                               $" job_title = '{Escape(employee.title)}', user_range = '{Escape(employee.area)}{Escape(employee.unit)}', name = '{Escape(employee.name)}', entry_date = '{Escape(employee.entryDate)}', " +
                               $" tb_tel = '{Escape(employee.telephone)}', tb_pw = '{Escape(employee.password)}', on_the_job = 'Y' " +
                               $" WHERE tb_no = '{Escape(employee.no)}'";
             }
             else
             {
-                sqlCommand += $"UPDATE tb_user SET area = '{Escape(employee.area)}', dep = '{Escape(employee.department)}', tb_unit = '{Escape(employee.unit)}', authority = '{Escape(employee.authority)}', " +
+                sqlCommand += $"UPDATE tb_user SET tb_area = '{Escape(employee.area)}', dep = '{Escape(employee.department)}', tb_unit = '{Escape(employee.unit)}', authority = '{Escape(employee.authority)}', " +
                               $" job_title = '{Escape(employee.title)}', user_range = '{Escape(employee.area)}{Escape(employee.unit)}', name = '{Escape(employee.name)}', entry_date = '{Escape(employee.entryDate)}', " +
                               $" tb_tel = '{Escape(employee.telephone)}', tb_pw = '{Escape(employee.password)}', resign_date = '{Escape(employee.resignDate)}', on_the_job = 'N' " +
                               $" WHERE tb_no = '{Escape(employee.no)}'";
@@ -341,6 +341,7 @@ namespace melsafen.Controllers
                 }
                 conn.Close();
             }
+            if (employeeNumber.Length == 1) employeeNumber += "00001";
 
             return employeeNumber;
         }

@@ -184,7 +184,7 @@ namespace melsafen.Controllers
         private void InsertUserLoginRecord(User user, bool isValid)
         {
             string str = "INSERT INTO login_record (login_id, login_status) VALUES (@login_id, @login_status);";
-            string sqlInfo = FileManager.GetDatabaseInfo();
+            string sqlInfo = FileManager.GetDatabaseInfoID(user.account);
             using (MySqlConnection MySqlconn = new MySqlConnection(sqlInfo))
             {
                 MySqlconn.Open();
@@ -214,7 +214,7 @@ namespace melsafen.Controllers
         {
             string strFailedCount = "SELECT COUNT(*) AS count FROM (SELECT * FROM login_record WHERE login_id = @login_id ORDER BY tb_no DESC LIMIT 3) a WHERE login_status ='False'";
             int failedCount = 0;
-            string sqlInfo = FileManager.GetDatabaseInfo();
+            string sqlInfo = FileManager.GetDatabaseInfoID(user.account);
             using (MySqlConnection MySqlconn = new MySqlConnection(sqlInfo))
             {
                 MySqlconn.Open();

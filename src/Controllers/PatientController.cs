@@ -151,7 +151,7 @@ namespace melsafen.Controllers
         {
             string SQL = "SELECT Pt_id FROM tb_daltaloruser ORDER BY tb_no DESC LIMIT 1";
 
-            string resultNumber = "";
+            string resultNumber = "0000000001";
             string databaseInfo = FileManager.GetDatabaseInfo();
             using (MySqlConnection connection = new MySqlConnection(databaseInfo))
             {

@@ -23,7 +23,7 @@ namespace melsafen.Controllers
             {
                 if (groupList.teamID != null && groupList.teamID.ToLowerInvariant() == "all")
                 {
-                    sqlCommand = "SELECT A.team_id, B.pst_name AS room_id FROM tb_teamlog AS A JOIN tb_position AS B ON A.type_no = B.pst_id " +
+                    sqlCommand = "SELECT A.team_id, B.pst_name AS room_id FROM tb_teamlog AS A JOIN tb_position AS B ON A.type_no = B.tb_no AND A.tb_type = 'room' " +
                                     " WHERE B.pst_id LIKE @unit ORDER BY A.team_id";
                 }
                 else
@@ -61,7 +61,7 @@ namespace melsafen.Controllers
                 using (MySqlCommand cmd = new MySqlCommand(sqlCommand, conn))
                 {
                     cmd.Parameters.AddWithValue("@unit", "%" + unit + "%");
-                    cmd.Parameters.AddWithValue("@teamID", "%" + teamID + "%");
+                    cmd.Parameters.AddWithValue("@teamID", teamID ?? "");
                     using(var dr = cmd.ExecuteReader())
                     {
                         while (dr.Read())

@@ -7,7 +7,7 @@ namespace melsafen.Manager
 {
     public class HttpClientManager
     {
-        private static readonly string fcmURL = "https://fcm.googleapis.com/";
+        private static readonly string fcmURL = Environment.GetEnvironmentVariable("FCM_URL") ?? "https://fcm.googleapis.com/";
         private static readonly string token = "YOUR_FCM_SERVER_KEY";
 
         /// <summary>
@@ -21,7 +21,7 @@ namespace melsafen.Manager
             };
             client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
             // Sends the header as "Authorization: key=<token>", the legacy FCM server-key form.
-            client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("key", "=" + token);
+            client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "key=" + token);
             return client;
         }
     }

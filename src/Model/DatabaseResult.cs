@@ -1,12 +1,12 @@
 namespace melsafen.Model
 {
     /// <summary>
-    /// These are public fields, not properties, and System.Text.Json skips fields by default.
+    /// The outcome of a statement: properties, so that System.Text.Json writes them.
     /// </summary>
     public class DatabaseResult
     {
-        public bool isSuccess;
-        public string errorMessage;
+        public bool isSuccess { get; set; }
+        public string errorMessage { get; set; }
 
         public DatabaseResult(bool isSuccess, string errorMessage)
         {
