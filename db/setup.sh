@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Installs (when missing) and starts Debian's MariaDB, then creates the master and institution
-# databases, their user and schemas, and the one institution. Safe to run again: data stays.
+# databases, their user and schemas, and the one institution. Safe to run again: data stays,
+# unless --fresh is given, which drops both databases first (the tests start from there).
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 MASTER_DB=melsafen_master
@@ -15,6 +16,9 @@ if ! mariadb-admin ping >/dev/null 2>&1; then
   service mariadb start >/dev/null
 fi
 
+if [ "${1:-}" = --fresh ]; then
+  mariadb -e "DROP DATABASE IF EXISTS $MASTER_DB; DROP DATABASE IF EXISTS $INST_DB;"
+fi
 new=$(mariadb -N -e "SELECT COUNT(*) FROM information_schema.schemata WHERE schema_name = '$INST_DB'")
 mariadb -e "CREATE DATABASE IF NOT EXISTS $MASTER_DB CHARACTER SET utf8mb4;
   CREATE DATABASE IF NOT EXISTS $INST_DB CHARACTER SET utf8mb4;

@@ -1,7 +1,7 @@
 // Stand-in for Firebase Cloud Messaging's legacy send endpoint, which cannot be reached here.
 // POST /fcm/send with "Authorization: key=<server key>" and a JSON message (to, notification,
 // data): each delivered message is written, whole, as one line to the log (FCM_LOG, default
-// fcm.log), and the answer carries FCM's counts. Start: dotnet run --urls http://127.0.0.1:5100
+// fcm.log), and the answer carries FCM's counts. Started by stubs/fcm/start.sh on 127.0.0.1:5100.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
