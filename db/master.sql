@@ -7,7 +7,6 @@ CREATE TABLE IF NOT EXISTS tb_institution (
 );
 
 CREATE TABLE IF NOT EXISTS tb_dns_location (
-  tb_no INT AUTO_INCREMENT PRIMARY KEY,
   tb_customer INT NOT NULL,
   tb_ip VARCHAR(100) NOT NULL
 );
