@@ -52,10 +52,10 @@ namespace melsafen.Tests
         {
             Api.Exec("INSERT INTO tb_user (tb_id, tb_pw, dep, name) VALUES ('X00001', 'pw', 'x', '鎖定')");
             FileManager.dbtext = FileManager.db_text = ""; // as on a freshly started service
+            Assert.Equal("User Not Found", api.Call("POST", "api/Login", new { account = "Z99999", password = "pw" }, 401)["apiResult"]["errorMessage"].ToString());
             for (int i = 0; i < 3; i++)
                 Assert.Equal("Password Error", api.Call("POST", "api/Login", new { account = "X00001", password = "bad" }, 401)["apiResult"]["errorMessage"].ToString());
             Assert.Equal("User Invalid", api.Call("POST", "api/Login", new { account = "X00001", password = "pw" }, 401)["apiResult"]["errorMessage"].ToString());
-            Assert.Equal("User Not Found", api.Call("POST", "api/Login", new { account = "Z99999", password = "pw" }, 401)["apiResult"]["errorMessage"].ToString());
         }
 
         [Fact]
@@ -69,7 +69,7 @@ namespace melsafen.Tests
         [Fact]
         public void WebLoginAndMenuLevel()
         {
-            api.Login();
+            FileManager.dbtext = ""; // no app login: the console's login finds its own institution
             api.Ok("POST", "api/Weblogin", new { loginUser = "M00001", loginPw = "admin" });
             Assert.Equal("User Not Found", api.Call("POST", "api/Weblogin", new { loginUser = "M00001", loginPw = "x" }, 401)["apiResult"]["errorMessage"].ToString());
             var level = api.Ok("POST", "api/NavbarLv", new { success = true, loginUser = "M00001", loginPw = "admin" })["result"];
@@ -77,6 +77,7 @@ namespace melsafen.Tests
             Assert.Equal("0101", level["user_range"].ToString());
             Assert.Equal("管理員", level["user_name"].ToString());
             Assert.Equal("Navbar_LV Not Found", api.Call("POST", "api/NavbarLv", new { success = false }, 401)["apiResult"]["errorMessage"].ToString());
+            api.Call("POST", "api/NavbarLv", new { success = true, loginUser = "M00001", loginPw = "x" }, 401);
         }
 
         [Fact]

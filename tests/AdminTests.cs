@@ -52,6 +52,12 @@ namespace melsafen.Tests
             api.Login("N00002", "pw2");
             api.Ok("DELETE", "api/Employee", new { no });
             api.Call("POST", "api/Login", new { account = "N00002", password = "pw2" }, 401);
+            api.Ok("DELETE", "api/Employee", new { no = found[0]["no"].ToString() });
+            Assert.Empty(api.Ok("POST", "api/Employee", new { keyword = "0911000111" })["result"].AsArray());
+
+            Api.Exec("INSERT INTO tb_user (tb_id, tb_pw, dep, name) VALUES ('Nadmin', 'pw', 'olddep', '舊帳號')");
+            api.Ok("POST", "api/Employee", new { area = "0101", department = "olddep", name = "新員工", password = "pw", isOnJob = true });
+            Assert.Equal("N00001", Api.Scalar("SELECT tb_id FROM tb_user WHERE name = '新員工'"));
         }
 
         [Fact]
@@ -127,6 +133,9 @@ namespace melsafen.Tests
             Assert.Matches("^[0-9]{10}$", first);
             api.Ok("POST", "api/Patient", new { name = "乙住民", gender = "F", telephone = "0288", mobile = "0900222" });
             Assert.Equal((long.Parse(first) + 1).ToString("D10"), Api.Scalar("SELECT Pt_id FROM tb_daltaloruser WHERE name = '乙住民'"));
+            Api.Exec("INSERT INTO tb_daltaloruser (name, Pt_id, tb_del) VALUES ('舊資料', '', 'F')");
+            System.Threading.Tasks.Parallel.For(0, 20, i => api.Ok("POST", "api/Patient", new { name = "同時住民" }));
+            Assert.Equal(20L, Api.Scalar("SELECT COUNT(DISTINCT Pt_id) FROM tb_daltaloruser WHERE name = '同時住民' AND Pt_id > @first", ("@first", first)));
             var found = api.Ok("POST", "api/Patient", new { keyword = "0288" })["result"];
             Assert.Equal(new[] { "乙住民" }, Field(found, "name"));
             Assert.Single(api.Ok("POST", "api/Patient", new { keyword = "0900111" })["result"].AsArray());
@@ -143,6 +152,7 @@ namespace melsafen.Tests
             Assert.Equal("NeverExit", api.Ok("POST", "api/EmailCheck", new { tb_id = "M00001", email = "family@example.com" })["result"]["data"][0]["exist"].ToString());
             Assert.Equal("AddSuccess", api.Ok("POST", "api/FamilyRegistered", new { tb_id = "M00001", account = "family@example.com", password = "p", name = "家屬", birth = "1970-01-01", phone = "09", address = "台北" })["result"].ToString());
             Assert.Equal("alreadyExit", api.Ok("POST", "api/EmailCheck", new { tb_id = "M00001", email = "family@example.com" })["result"]["data"][0]["exist"].ToString());
+            Assert.False(api.Call("POST", "api/EmailCheck", new { tb_id = "Z99999", email = "family@example.com" })["apiResult"]["success"].GetValue<bool>());
         }
     }
 }

@@ -16,14 +16,16 @@ namespace melsafen.Controllers
     [ApiController]
     public class EmailCheckController : ControllerBase
     {
+        private string errorMessage = "";
+
         [HttpPost]
         public IActionResult Post([FromBody] EmailCheck email)
         {
             List<EmailExist> list = SelectData(email.tb_id, email.email);
 
             APIResult result = new APIResult();
-            result.success = true;
-            result.errorMessage = "";
+            result.success = errorMessage.Length == 0;
+            result.errorMessage = errorMessage;
             result.result = new { data = list };
 
             return Ok(new XResult<APIResult>(result));
@@ -66,13 +68,13 @@ namespace melsafen.Controllers
                             }
                         }
                     }
-                    result = result.Substring(0, result.Length - 2);
+                    result = result.Substring(0, Math.Max(result.Length - 2, 0));
                     conn2.Close();
                 }
             }
             catch (Exception ex)
             {
-
+                errorMessage = ex.Message;
             }
             return list;
         }

@@ -174,7 +174,7 @@ namespace melsafen.Controllers
                                 " (SELECT v_userlog.table_project FROM v_userlog WHERE tb_user.tb_unit = v_userlog.table_device) AS unit," +
                                 " (SELECT v_userlog.table_project FROM v_userlog WHERE tb_user.job_title = v_userlog.table_device) AS title," +
                                 " name, entry_date ,tb_tel" +
-                                " FROM tb_user WHERE on_the_job = 'Y' AND (name LIKE CONCAT('%', @keyword, '%') OR tb_tel LIKE CONCAT('%', @keyword, '%'));";
+                                " FROM tb_user WHERE on_the_job = 'Y' AND user_status <> 'N' AND (name LIKE CONCAT('%', @keyword, '%') OR tb_tel LIKE CONCAT('%', @keyword, '%'));";
 
             List<BaseEmployee> baseEmployees = new List<BaseEmployee>();
             string connStr = FileManager.GetDatabaseInfo();
@@ -280,7 +280,7 @@ namespace melsafen.Controllers
             {
                 sqlCommand += "INSERT INTO tb_user (tb_area, dep, tb_unit, authority, job_title, user_range, name, entry_date, tb_tel, tb_id, tb_pw, resign_date, on_the_job, tb_del) " +
                               $" VALUES ('{Escape(employee.area)}', '{Escape(employee.department)}', '{Escape(employee.unit)}', '{Escape(employee.authority)}', '{Escape(employee.title)}', '{Escape(employee.area)}{Escape(employee.unit)}', " +
-                              $" '{Escape(employee.name)}', '{Escape(employee.entryDate)}', '{Escape(employee.telephone)}', '{Escape(employeeNumber)}', '{Escape(employee.password)}', '{Escape(employee.resignDate)}', 'F', 'F')";
+                              $" '{Escape(employee.name)}', '{Escape(employee.entryDate)}', '{Escape(employee.telephone)}', '{Escape(employeeNumber)}', '{Escape(employee.password)}', '{Escape(employee.resignDate)}', 'N', 'F')";
             }
 
             return DatabaseManager.ExecuteNonQuery(sqlCommand);
@@ -318,7 +318,7 @@ namespace melsafen.Controllers
 
         private string GetEmployeeNumber(string department)
         {
-            string sqlCommand = "SELECT tb_id FROM tb_user WHERE dep = @department " +
+            string sqlCommand = "SELECT tb_id FROM tb_user WHERE dep = @department AND tb_id REGEXP '^.[0-9]+$' " +
                                 "ORDER BY tb_no DESC LIMIT 1";
 
             string employeeNumber = (department.ToLowerInvariant() == "mana") ? "M" : "N";

@@ -135,7 +135,7 @@ namespace melsafen.Controllers
         {
             string str = "";
             string strSelect = "SELECT user_id, user_token FROM tb_usertoken WHERE user_token = @user_token";
-            string sqlInfo = FileManager.GetDatabaseInfo();
+            string sqlInfo = FileManager.GetDatabaseInfoID(user.account);
             using (MySqlConnection MySqlconn = new MySqlConnection(sqlInfo))
             {
                 MySqlconn.Open();
@@ -185,6 +185,7 @@ namespace melsafen.Controllers
         {
             string str = "INSERT INTO login_record (login_id, login_status) VALUES (@login_id, @login_status);";
             string sqlInfo = FileManager.GetDatabaseInfoID(user.account);
+            if (sqlInfo.Length == 0) return; // an unknown login has no institution to record it in
             using (MySqlConnection MySqlconn = new MySqlConnection(sqlInfo))
             {
                 MySqlconn.Open();

@@ -32,9 +32,10 @@ namespace melsafen.Controllers
         public IActionResult Post([FromBody] NavbarLv LoginResult)
         {
             APIResult apiResult = new APIResult();
+            NavbarLvResult navbarlv = SelectNavbarLv(LoginResult.loginUser, LoginResult.loginPw);
+            LoginResult.Success = LoginResult.Success && navbarlv.user_lv != null; // the flag sent is checked against the login
             if (LoginResult.Success)
             {
-                NavbarLvResult navbarlv = SelectNavbarLv(LoginResult.loginUser, LoginResult.loginPw);
                 apiResult.success = LoginResult.Success;
                 apiResult.errorMessage = "";
                 apiResult.result = new { user_lv = navbarlv.user_lv, user_range = navbarlv.user_range, user_team = navbarlv.user_team, user_name = navbarlv.user_name };
@@ -57,7 +58,8 @@ namespace melsafen.Controllers
             stringBuilder.Append("SELECT user_lv,user_range,team,name FROM v_userlogin ");
             stringBuilder.Append("WHERE login_id=@login_id AND login_pw=@login_pw;  ");
             string cmd = stringBuilder.ToString();
-            string database_info = FileManager.GetDatabaseInfo();
+            string database_info = FileManager.GetDatabaseInfoID(loginid);
+            if (database_info.Length == 0) return navbarLvResult;
             using (MySqlConnection conn = new MySqlConnection(database_info))
             {
                 conn.Open();

@@ -11,6 +11,7 @@ namespace melsafen.Controllers
     [Route("api/[controller]")]
     public class PatientController : Controller
     {
+        private static readonly object numberLock = new object();
 
         [HttpPost]
         public IActionResult Post([FromBody] Patient patient)
@@ -23,7 +24,8 @@ namespace melsafen.Controllers
             //select
             if (patient.keyword == null)
             {
-                DatabaseResult databaseResult = CreatePatient(patient);
+                DatabaseResult databaseResult;
+                lock (numberLock) databaseResult = CreatePatient(patient); // one number at a time
                 APIResult aPIResult = new APIResult() { success = databaseResult.isSuccess, errorMessage = databaseResult.errorMessage};
                 return (aPIResult.success) ? Ok(new BaseResponseBody<APIResult>(aPIResult)) : StatusCode(500, new BaseResponseBody<APIResult>(aPIResult));
             }
@@ -149,7 +151,7 @@ namespace melsafen.Controllers
         }
         private string GetPatientNumber()
         {
-            string SQL = "SELECT Pt_id FROM tb_daltaloruser ORDER BY tb_no DESC LIMIT 1";
+            string SQL = "SELECT Pt_id FROM tb_daltaloruser WHERE Pt_id REGEXP '^[0-9]+$' ORDER BY tb_no DESC LIMIT 1";
 
             string resultNumber = "0000000001";
             string databaseInfo = FileManager.GetDatabaseInfo();

@@ -63,7 +63,8 @@ namespace melsafen.Controllers
             sqlCount.Append("WHERE login_id=@loginId AND login_pw=@loginPw;  ");
             string SQLselectCount = sqlCount.ToString();
 
-            string cnStr = Manager.FileManager.GetDatabaseInfo();
+            string cnStr = Manager.FileManager.GetDatabaseInfoID(username);
+            if (cnStr.Length == 0) return new LoginResult { Success = false };
             using (MySqlConnection connect = new MySqlConnection(cnStr))
             {
                 connect.Open();

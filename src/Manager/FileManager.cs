@@ -26,10 +26,11 @@ namespace melsafen.Manager
         }
         /// <summary>
         /// Looks up login_id in the master database and swaps in that login's i_database. When no
-        /// row matches, whatever db_text already held is returned unchanged.
+        /// row matches, an empty string is returned: no other login's database.
         /// </summary>
         public static String GetDatabaseInfoID(string str_id)
         {
+            string databaseInfo = "";
             string cpconn = GetCPDBInfo();
             string mysqlcpDbCmd = "SELECT * FROM v_login_all WHERE login_id = @login_id LIMIT 1";
             using (MySqlConnection connection = new MySqlConnection(cpconn))
@@ -47,14 +48,14 @@ namespace melsafen.Manager
                             // "a;b;database=x;d;e;f" with i_database y becomes
                             // "a;b;database=y;d;e;f". The master file needs at least six segments,
                             // or the indexing throws.
-                            db_text = fullDb[0] + ";" + fullDb[1] + ";database=" 
+                            databaseInfo = db_text = fullDb[0] + ";" + fullDb[1] + ";database=" 
                                 + reader["i_database"].ToString() + ";" + fullDb[3] + ";" + fullDb[4] + ";" + fullDb[5];
                         }
                     }
                 }
                 connection.Close();
             }
-            return db_text;
+            return databaseInfo;
         }
         public static string GetCPDBInfo()//讀取cpdbinfo設定檔
         {
