@@ -59,14 +59,22 @@ namespace melsafen.Tests
                     Assert.Contains(part, p);
             });
 
-            api.Ok("PUT", "api/Notify", new { no = body.ToString() });
-            Assert.Equal("No data has be changed!", api.Call("PUT", "api/Notify", new { no = "999999" }, 500)["apiResult"]["errorMessage"].ToString());
+            api.Ok("PUT", "api/Notify", new { no = "1", tb_no = body.ToString() });
+            Assert.Equal("No data has be changed!", api.Call("PUT", "api/Notify", new { no = body.ToString(), tb_no = "999999" }, 500)["apiResult"]["errorMessage"].ToString());
             Assert.DoesNotContain("心率", string.Concat(Pushed(() => api.Call("POST", "api/Notify", notify))));
 
             api.Ok("POST", "api/Caveat", new { account = "M00001", p_userno = "1", p_user = "管理員", main_type = $"roll_{roll},sputum_{sputum},leave_{leave}" });
             Assert.Equal("Y", Api.Scalar("SELECT p_status FROM tb_settingerror WHERE tb_deviceID = 'AL1' ORDER BY tb_no DESC LIMIT 1"));
             Assert.Empty(Pushed(() => api.Call("POST", "api/Notify", notify)));
             Assert.False(api.Call("POST", "api/Caveat", new { account = "M00001", p_userno = "1", p_user = "管理員", main_type = "xyz_1" })["apiResult"]["success"].GetValue<bool>());
+        }
+
+        [Fact]
+        public void NotifyGoesPastAlarmsOfFunctionsNotAskedFor()
+        {
+            api.Bed("24030101", "AL3", stay: false);
+            Sensor.Event(Api.Connection, "AL3", "24030101", "leave", "");
+            api.Call("POST", "api/Notify", new { i_db = Api.Database, function_name = "f_body" });
         }
 
         [Fact]

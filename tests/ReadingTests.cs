@@ -90,6 +90,7 @@ namespace melsafen.Tests
             Assert.Contains("--", Field(hours, "heart"));
             Assert.Contains("72.00", Field(hours, "heart"));
             Assert.All(Field(hours, "hour"), h => Assert.EndsWith(":00", h));
+            Assert.False(api.Call("POST", "api/PersonPatientStatus", new { tb_id = "Z99999", device_id = "PP1", ipuser_id = no })["apiResult"]["success"].GetValue<bool>());
         }
 
         [Fact]
@@ -108,6 +109,8 @@ namespace melsafen.Tests
             var red = body.Where(r => r["heart_color"].ToString().Contains("red")).ToList();
             Assert.Equal(Yesterday + " 10:00:00", red.Single()["log_time"].ToString());
             Assert.Contains("red", red[0]["breath_color"].ToString());
+            Assert.Equal(1441, api.Call("POST", "api/AllDayLog", new { tb_id = "M00001", daltalor_userID = resident, selectTime = Yesterday.Replace('-', '/') })["result"]["result"]["body"].AsArray().Count);
+            Assert.False(api.Call("POST", "api/AllDayLog", new { tb_id = "Z99999", daltalor_userID = resident, selectTime = Yesterday })["result"]["success"].GetValue<bool>());
         }
 
         [Fact]
@@ -119,6 +122,7 @@ namespace melsafen.Tests
             Assert.Equal(4, result["week"].ToString().Split(',').Length);
             Assert.Equal(4, result["value"].AsArray().Count);
             Assert.NotEqual("null", result["value"][3]["value"].ToString().Split(',').Last());
+            Assert.False(api.Call("POST", "api/SleepAnalysis", new { tb_id = "Z99999", daltalor_userID = resident, selectTime = Yesterday })["result"]["success"].GetValue<bool>());
         }
 
         [Fact]
@@ -143,6 +147,8 @@ namespace melsafen.Tests
             Assert.Equal("00:00:00", readings[0]["log_Time"].ToString());
             var today = new { customer = "M00001", deviceID = "RD1", Start_Date = Api.Today, End_Date = Api.Today };
             Assert.Equal(new[] { "離床" }, Field(api.Call("POST", "api/BedStatus", today)["result"]["result"]["body"], "leave"));
+            Assert.False(api.Call("POST", "api/BedLog", new { customer = "Z99999", deviceID = "RD1", Start_Date = Yesterday, End_Date = Yesterday })["result"]["success"].GetValue<bool>());
+            Assert.False(api.Call("POST", "api/BedStatus", new { customer = "Z99999", deviceID = "RD1", Start_Date = Api.Today, End_Date = Api.Today })["result"]["success"].GetValue<bool>());
         }
     }
 }

@@ -15,6 +15,8 @@ namespace melsafen.Controllers
     [ApiController]
     public class AllDayLogController : ControllerBase
     {
+        private string errorMessage = "";
+
         // POST api/<AlldayLogController>
         [HttpPost]
         public IActionResult Post([FromBody] AllDayLog all)
@@ -23,8 +25,8 @@ namespace melsafen.Controllers
 
             APIResult res = new APIResult
             {
-                success = true,
-                errorMessage = "",
+                success = errorMessage.Length == 0,
+                errorMessage = errorMessage,
                 result = new { body = body }
             };
 
@@ -76,13 +78,18 @@ namespace melsafen.Controllers
 
                         }
                     }
-                    deviceid = deviceid.Substring(0, deviceid.Length - 2);
-                    deviceid1 = deviceid1.Substring(0, deviceid1.Length - 2);
+                    deviceid = deviceid.Substring(0, Math.Max(deviceid.Length - 2, 0));
+                    deviceid1 = deviceid1.Substring(0, Math.Max(deviceid1.Length - 2, 0));
                     conn.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                errorMessage = ex.Message;
+            }
+            if (deviceid1.Length == 0)
+            {
+                return new List<Alldaydata>();
             }
 
             try
@@ -101,7 +108,7 @@ namespace melsafen.Controllers
                             count,
                             tb_deviceid,
                             pst_id
-						 FROM v_userhistory WHERE " + deviceid1 + " AND (tb_ipuserid = @ipuser_id OR tb_ipuserid IS NULL)";
+						 FROM v_userhistory WHERE (" + deviceid1 + ") AND (tb_ipuserid = @ipuser_id OR tb_ipuserid IS NULL)";
                 using (MySqlConnection conn = new MySqlConnection(connectionString))
                 {
                     conn.Open();
@@ -233,7 +240,7 @@ namespace melsafen.Controllers
                             while (reader.Read())
                             {
 
-                                DataRow[] dr = dtline2.Select("日期 = '" + selectTime + "'");
+                                DataRow[] dr = dtline2.Select("日期 = '" + s + "'");
                                 string 心律範圍 = dr[0]["心律範圍"].ToString();
                                 string 呼吸範圍 = dr[0]["呼吸範圍"].ToString();
                                 string 心律範圍小 = 心律範圍.Split('~')[0];
@@ -276,8 +283,9 @@ namespace melsafen.Controllers
 
                 return result;
             }
-            catch
+            catch (Exception ex)
             {
+                errorMessage = ex.Message;
                 return null;
             }
 

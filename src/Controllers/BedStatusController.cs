@@ -13,6 +13,8 @@ namespace melsafen.Controllers
     [ApiController]
     public class BedStatusController : ControllerBase
     {
+        private string errorMessage = "";
+
         // POST api/<BedStatusController>
         [HttpPost]
         public IActionResult Post([FromBody] BedStatus bedstatus)
@@ -21,8 +23,8 @@ namespace melsafen.Controllers
 
             APIResult res = new APIResult
             {
-                success = true,
-                errorMessage = "",
+                success = errorMessage.Length == 0,
+                errorMessage = errorMessage,
                 result = new { body = body }
             };
 
@@ -74,13 +76,14 @@ namespace melsafen.Controllers
                             }
                         }
                     }
-                    deviceid = deviceid.Substring(0, deviceid.Length - 2);
+                    deviceid = deviceid.Substring(0, Math.Max(deviceid.Length - 2, 0));
                     conn.Close();
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                errorMessage = ex.Message;
             }
 
             return result;

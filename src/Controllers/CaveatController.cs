@@ -51,6 +51,10 @@ namespace melsafen.Controllers
                 string tb_no = ""; string sql = "";
                 List<MySqlParameter> parameters = new List<MySqlParameter>();
 
+                if (arr_main_type[i].Split('_').Length < 2)
+                {
+                    return false;
+                }
                 if (arr_main_type[i].Split('_')[0] == "body")
                 {
                     tb_no = arr_main_type[i].Split('_')[1];
@@ -90,8 +94,9 @@ namespace melsafen.Controllers
                             conn2.Close();
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
+                        isSuccess = false;
                     }
 
                     // Step 1-2  tb_error에서 일치하는 값 중 제일 검색된 row의 p_status컬럼값 Select
@@ -137,8 +142,9 @@ namespace melsafen.Controllers
                             conn2.Close();
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
+                        isSuccess = false;
                     }
                 }
                 else if (arr_main_type[i].Split('_')[0] == "roll" || arr_main_type[i].Split('_')[0] == "sputum")
@@ -178,8 +184,9 @@ namespace melsafen.Controllers
                             conn2.Close();
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
+                        isSuccess = false;
                     }
 
                     // Step 1-2  tb_settingerror에서 일치하는 값 중 제일 검색된 row의 p_status컬럼값 Select
@@ -223,8 +230,9 @@ namespace melsafen.Controllers
                             conn2.Close();
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
+                        isSuccess = false;
                     }
                 }
                 else if (arr_main_type[i].Split('_')[0] == "leave")
@@ -264,8 +272,9 @@ namespace melsafen.Controllers
                             conn2.Close();
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
+                        isSuccess = false;
                     }
 
                     // Step 1-2  tb_settingerror에서 일치하는 값 중 제일 검색된 row의 p_status컬럼값 Select
@@ -308,8 +317,9 @@ namespace melsafen.Controllers
                             conn2.Close();
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
+                        isSuccess = false;
                     }
                 }
                 else
@@ -329,7 +339,7 @@ namespace melsafen.Controllers
                             try
                             {
                                 int result = command.ExecuteNonQuery();
-                                isSuccess = true;
+                                isSuccess = isSuccess && result > 0;
                             }
                             catch (Exception)
                             {

@@ -96,6 +96,8 @@ namespace melsafen.Controllers
             } catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                Response.StatusCode = StatusCodes.Status500InternalServerError;
+                return;
             }
 
             //判斷警報
@@ -207,13 +209,17 @@ namespace melsafen.Controllers
                         }
                     }
 
+                    if (alarmLog.main_type == null)
+                    {
+                        continue; // shown only by a function that was not asked for
+                    }
                     string message = "";
                     //判斷心跳過低過高
-                    if (alarmLog.heart != null && alarmLog.heart.Length > 0 && short.Parse(alarmLog.heart) < short.Parse(alarmLog.heartMin))
+                    if (alarmLog.heart != null && alarmLog.heart.Length > 0 && alarmLog.heartMin.Length > 0 && short.Parse(alarmLog.heart) < short.Parse(alarmLog.heartMin))
                     {
                         message += "心率過低：" +alarmLog.heart;
                     }
-                    else if (alarmLog.heart != null && alarmLog.heart.Length > 0 && short.Parse(alarmLog.heart) > short.Parse(alarmLog.heartMax))
+                    else if (alarmLog.heart != null && alarmLog.heart.Length > 0 && alarmLog.heartMax.Length > 0 && short.Parse(alarmLog.heart) > short.Parse(alarmLog.heartMax))
                     {
                         message += "心率過高：" + alarmLog.heart;
                     }
@@ -224,11 +230,11 @@ namespace melsafen.Controllers
                         {
                             message += "\n";
                         }
-                        if (short.Parse(alarmLog.breath) < short.Parse(alarmLog.breathMin))
+                        if (alarmLog.breathMin.Length > 0 && short.Parse(alarmLog.breath) < short.Parse(alarmLog.breathMin))
                         {
                             message += "呼吸過低：" + alarmLog.breath;
                         }
-                        else if (short.Parse(alarmLog.breath) > short.Parse(alarmLog.breathMax))
+                        else if (alarmLog.breathMax.Length > 0 && short.Parse(alarmLog.breath) > short.Parse(alarmLog.breathMax))
                         {
                             message += "呼吸過高：" + alarmLog.breath;
                         }
@@ -300,6 +306,7 @@ namespace melsafen.Controllers
                     catch (Exception ex)
                     {
                         Console.WriteLine(ex);
+                        Response.StatusCode = StatusCodes.Status500InternalServerError;
                     }
                     if (dt_token.Rows.Count != 0)
                     {
@@ -334,7 +341,7 @@ namespace melsafen.Controllers
         }
         private DatabaseResult UpdateError(AlarmLog alarmLog)
         {
-            string s = "UPDATE tb_error SET p_status = 'Y' WHERE tb_no = '" + (alarmLog.no == null ? "" : MySqlHelper.EscapeString(alarmLog.no.ToString())) + "'";
+            string s = "UPDATE tb_error SET p_status = 'Y' WHERE tb_no = '" + (alarmLog.tb_no == null ? "" : MySqlHelper.EscapeString(alarmLog.tb_no.ToString())) + "'";
             return DatabaseManager.ExecuteNonQuery( s);
         }
     }

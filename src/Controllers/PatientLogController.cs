@@ -119,6 +119,11 @@ namespace melsafen.Controllers
                 apiResult.errorMessage = databaseResult.errorMessage;
                 apiResult.result = databaseResult;
             }
+            else
+            {
+                apiResult.errorMessage = "action error";
+                return BadRequest(new ResultObject<Model.APIResult>(apiResult));
+            }
 
             if (apiResult.success)
             {
@@ -315,7 +320,7 @@ namespace melsafen.Controllers
                                 " (SELECT A.tb_no, A.name, A.age, A.gender, A.IDnumber, A.MR_no FROM tb_daltaloruser AS A " +
                                 " LEFT JOIN (SELECT * FROM" +
                                     " (SELECT * FROM tb_usagelist AS B ORDER BY B.tb_no DESC LIMIT 99999) AS Sub " +
-                                    " GROUP BY tb_ipuserid) AS Sub2" +
+                                    " WHERE tb_no = (SELECT MAX(C.tb_no) FROM tb_usagelist AS C WHERE C.tb_ipuserid = Sub.tb_ipuserid)) AS Sub2" +
                                 " ON A.tb_no = Sub2.tb_ipuserid WHERE tb_ipuserid IS NULL OR tb_status = 'N') AS Sub3 " +
                                 $" WHERE name LIKE '%{EscapeSql(patientUsage.keyword)}%' OR IDnumber LIKE '%{EscapeSql(patientUsage.keyword)}%' OR MR_no LIKE '%{EscapeSql(patientUsage.keyword)}%'";
 

@@ -13,14 +13,16 @@ namespace melsafen.Controllers
     [ApiController]
     public class PersonPatientStatusController : ControllerBase
     {
+        private string errorMessage = "";
+
         [HttpPost]
         public IActionResult Post([FromBody] PersonPatientStatus pps)
         {
             var res = SelectPatientStatus(pps.tb_id, pps.device_id, pps.ipuser_id);
             var apiResult = new APIResult
             {
-                success = true,
-                errorMessage = "",
+                success = errorMessage.Length == 0,
+                errorMessage = errorMessage,
                 result = new { res },
             };
             return Ok(new { apiResult });
@@ -64,12 +66,13 @@ namespace melsafen.Controllers
                             }
                         }
                     }
-                    deviceCondition = deviceCondition.Substring(0, deviceCondition.Length - 2);
+                    deviceCondition = deviceCondition.Substring(0, Math.Max(deviceCondition.Length - 2, 0));
                     conn.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                errorMessage = ex.Message;
             }
             if (deviceCondition.Length == 0)
             {
@@ -83,7 +86,7 @@ namespace melsafen.Controllers
               "              ON b.tb_ipuserid = c.tb_no\r\n" +
               "              LEFT JOIN v_room_mapping AS d\r\n" +
               "              ON a.tb_deviceID = d.deviceID\r\n" +
-              "              WHERE (" + deviceCondition + ") AND a.tb_devicetime > DATE_SUB(DATE_FORMAT(NOW(),'%Y-%m-%d %H'), INTERVAL 5 HOUR) GROUP BY tb_hour ORDER BY tb_hour DESC";
+              "              WHERE (" + deviceCondition + ") AND a.tb_devicetime > DATE_SUB(DATE_FORMAT(NOW(),'%Y-%m-%d %H'), INTERVAL 5 HOUR) GROUP BY tb_hour ORDER BY MAX(a.tb_devicetime) DESC";
             var data = new List<PPS_response>();
             using (MySqlConnection conn = new MySqlConnection(installationID))
             {
@@ -136,6 +139,7 @@ namespace melsafen.Controllers
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                errorMessage = ex.Message;
             }
             var dataLoop = new List<PPS_response>();
             if (dtPPS.Rows.Count > 0)
@@ -146,10 +150,10 @@ namespace melsafen.Controllers
                 dtFinal.Columns[7].DataType = typeof(string);
                 int maxHour = int.Parse(dtPPS.Rows[0]["tb_hour"].ToString());
                 int minHour = int.Parse(dtPPS.Rows[dtPPS.Rows.Count - 1]["tb_hour"].ToString());
-                int countFive = maxHour - minHour + 1;
+                int countFive = (maxHour - minHour + 24) % 24 + 1; // the hours may pass midnight
                 for (int i = 0; i < countFive; i++)
                 {
-                    listCheck.Add(maxHour - i);
+                    listCheck.Add((maxHour - i + 24) % 24);
                 }
                 for (int i = 0; i < listCheck.Count; i++)
                 {

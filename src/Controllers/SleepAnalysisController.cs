@@ -24,6 +24,7 @@ namespace melsafen.Controllers
         int[] now_breath;
         string[] now_dtime;
         string str_status;
+        string errorMessage = "";
 
         public string str_wake_per, str_rem_per, str_light_per, str_deep_per, txt_wake_per, txt_rem_per, txt_light_per, txt_deep_per;
 
@@ -35,8 +36,8 @@ namespace melsafen.Controllers
             List<SleepAnalysisData> dicResult = SelectData(all.tb_id, all.daltalor_userID, all.selectTime);
             APIResult result = new APIResult()
             {
-                success = true,
-                errorMessage = "",
+                success = errorMessage.Length == 0,
+                errorMessage = errorMessage,
                 result = new { dicResult }
             };
             return Ok(new { result });
@@ -91,16 +92,20 @@ namespace melsafen.Controllers
                         }                        
 
                     }
-                    str_deviceid = str_deviceid.Substring(0, str_deviceid.Length - 2);
+                    str_deviceid = str_deviceid.Substring(0, Math.Max(str_deviceid.Length - 2, 0));
 
                     
 
                     conn.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                errorMessage = ex.Message;
+            }
+            if (str_deviceid.Length == 0)
+            {
+                return new List<SleepAnalysisData>();
             }
 
             try
@@ -120,7 +125,7 @@ namespace melsafen.Controllers
                             count,
                             tb_deviceid,
                             pst_id
-										 FROM v_userhistory WHERE " + str_deviceid + " AND (tb_ipuserid = @ipuser_id OR tb_ipuserid IS NULL)";
+										 FROM v_userhistory WHERE (" + str_deviceid + ") AND (tb_ipuserid = @ipuser_id OR tb_ipuserid IS NULL)";
 
 
 
@@ -222,10 +227,11 @@ namespace melsafen.Controllers
 
                 int iCount = dt1_3.Rows.Count;
                 //調整查詢天數
-                DataRow[] drs = dt1_3.Select("日期 = '" + selectTime + "'");
+                string selectDate = Convert.ToDateTime(selectTime).ToString("yyyy-MM-dd");
+                DataRow[] drs = dt1_3.Select("日期 = '" + selectDate + "'");
                 if (drs.Length == 0)
                 {
-                    drs = dt1_3.Select("日期 < '" + selectTime + "'");
+                    drs = dt1_3.Select("日期 < '" + selectDate + "'", "日期 DESC"); // the newest earlier day
                 }
                 
 
@@ -554,8 +560,9 @@ namespace melsafen.Controllers
                 dic.Add(data3);
                 return dic;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                errorMessage = ex.Message;
                 return null;
             }
         }
