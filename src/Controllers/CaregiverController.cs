@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Hosting;
-using melsafen.Generator;
 using melsafen.Model;
 
 using MySql.Data.MySqlClient;
@@ -25,17 +24,17 @@ namespace melsafen.Controllers
             if(target.ToLowerInvariant() == "result"){
                 List<List<SelectMember>> result =  GetResultMembers(); 
                 APIResult apiResult = new APIResult(){ success = true, errorMessage = "", result = result };
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
             }
             else if(target.ToLowerInvariant() == "member"){
                 List<SelectMember> result =  GetSelectMembers(); 
                 APIResult apiResult = new APIResult(){ success = true, errorMessage = "", result = result };
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
             }
             else if(target.ToLowerInvariant() == "group"){
                 List<GroupID> result =  GetGroupNumber(); 
                 APIResult apiResult = new APIResult(){ success = true, errorMessage = "", result = result };
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
             }
 
             return NotFound();
@@ -50,9 +49,9 @@ namespace melsafen.Controllers
             DatabaseResult result = CreateCaregiver(caregiver);
             APIResult apiResult = new APIResult(){ success = result.isSuccess, errorMessage = result.errorMessage };
             if(apiResult.success)
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
 
-            return StatusCode(500,new DataResponse<APIResult>(apiResult));
+            return StatusCode(500,new BaseResponseBody<APIResult>(apiResult));
         }
 
         [HttpPut]
@@ -64,9 +63,9 @@ namespace melsafen.Controllers
             DatabaseResult result = UpdateCaregiver(caregiver);
             APIResult apiResult = new APIResult(){ success = result.isSuccess, errorMessage = result.errorMessage };
             if(apiResult.success)
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
 
-            return StatusCode(500,new DataResponse<APIResult>(apiResult));
+            return StatusCode(500,new BaseResponseBody<APIResult>(apiResult));
         }
         
         [HttpDelete]
@@ -78,9 +77,9 @@ namespace melsafen.Controllers
             DatabaseResult result = DeleteCaregiver(caregiver.memberNO);
             APIResult apiResult = new APIResult(){ success = result.isSuccess, errorMessage = result.errorMessage };
             if(apiResult.success)
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
 
-            return StatusCode(500,new DataResponse<APIResult>(apiResult));
+            return StatusCode(500,new BaseResponseBody<APIResult>(apiResult));
         }
 
         static string Escape(object value){

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Hosting;
-using melsafen.Generator;
 using melsafen.Model;
 
 using MySql.Data.MySqlClient;
@@ -25,17 +24,17 @@ namespace melsafen.Controllers
             if(target.ToLowerInvariant() == "result"){
                 List<List<SelectRoom>> result =  GetResultRooms(); 
                 APIResult apiResult = new APIResult(){ success = true, errorMessage = "", result = result };
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
             }
             else if(target.ToLowerInvariant() == "room"){
                 List<SelectRoom> result =  GetSelectRoom(); 
                 APIResult apiResult = new APIResult(){ success = true, errorMessage = "", result = result };
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
             }
             else if(target.ToLowerInvariant() == "group"){
                 List<GroupID> result =  GetGroupNumber(); 
                 APIResult apiResult = new APIResult(){ success = true, errorMessage = "", result = result };
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
             }
 
             return NotFound();
@@ -50,9 +49,9 @@ namespace melsafen.Controllers
             DatabaseResult result = CreateCareroom(careroom);
             APIResult apiResult = new APIResult(){ success = result.isSuccess, errorMessage = result.errorMessage };
             if(apiResult.success)
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
 
-            return StatusCode(500,new DataResponse<APIResult>(apiResult));
+            return StatusCode(500,new BaseResponseBody<APIResult>(apiResult));
         }
 
         [HttpPut]
@@ -64,9 +63,9 @@ namespace melsafen.Controllers
             DatabaseResult result = UpdateCareroom(careroom);
             APIResult apiResult = new APIResult(){ success = result.isSuccess, errorMessage = result.errorMessage };
             if(apiResult.success)
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
 
-            return StatusCode(500,new DataResponse<APIResult>(apiResult));
+            return StatusCode(500,new BaseResponseBody<APIResult>(apiResult));
         }
         
         [HttpDelete]
@@ -78,9 +77,9 @@ namespace melsafen.Controllers
             DatabaseResult result = DeleteCareroom(careroom.roomID);
             APIResult apiResult = new APIResult(){ success = result.isSuccess, errorMessage = result.errorMessage };
             if(apiResult.success)
-                return Ok(new DataResponse<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
 
-            return StatusCode(500,new DataResponse<APIResult>(apiResult));
+            return StatusCode(500,new BaseResponseBody<APIResult>(apiResult));
         }
 
         static string Escape(object value){

@@ -28,13 +28,13 @@ namespace melsafen.Controllers
             {
                 result.success = true;
                 result.errorMessage = "";
-                return Ok(new XResult<APIResult>(result));
+                return Ok(new BaseResponseBody<APIResult>(result));
             }
             else
             {
                 result.success = false;
                 result.errorMessage = "";
-                return Ok(new XResult<APIResult>(result));
+                return Ok(new BaseResponseBody<APIResult>(result));
             }
         }
 

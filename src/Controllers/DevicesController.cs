@@ -32,9 +32,9 @@ namespace melsafen.Controllers
                 error.errorMessage = result.errorMessage;
 
                 if (error.success)
-                    return Ok(new XResult<APIResult>(error));
+                    return Ok(new BaseResponseBody<APIResult>(error));
                 else
-                    return StatusCode((int)System.Net.HttpStatusCode.InternalServerError, new XResult<APIResult>(error));
+                    return StatusCode((int)System.Net.HttpStatusCode.InternalServerError, new BaseResponseBody<APIResult>(error));
             }
             else
             {
@@ -46,7 +46,7 @@ namespace melsafen.Controllers
                 result.errorMessage = "";
                 result.result = devices;
 
-                return Ok(new XResult<APIResult>(result));
+                return Ok(new BaseResponseBody<APIResult>(result));
             }
         }
 
@@ -64,9 +64,9 @@ namespace melsafen.Controllers
             error.errorMessage = result.errorMessage;
 
             if (error.success)
-                return Ok(new XResult<APIResult>(error));
+                return Ok(new BaseResponseBody<APIResult>(error));
             else
-                return StatusCode((int)System.Net.HttpStatusCode.InternalServerError, new XResult<APIResult>(error));
+                return StatusCode((int)System.Net.HttpStatusCode.InternalServerError, new BaseResponseBody<APIResult>(error));
         }
         
 
@@ -83,9 +83,9 @@ namespace melsafen.Controllers
             error.errorMessage = result.errorMessage;
 
             if (error.success)
-                return Ok(new XResult<APIResult>(error));
+                return Ok(new BaseResponseBody<APIResult>(error));
             else
-                return StatusCode((int)System.Net.HttpStatusCode.InternalServerError, new XResult<APIResult>(error));
+                return StatusCode((int)System.Net.HttpStatusCode.InternalServerError, new BaseResponseBody<APIResult>(error));
         }
         
 

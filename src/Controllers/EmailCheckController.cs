@@ -28,7 +28,7 @@ namespace melsafen.Controllers
             result.errorMessage = errorMessage;
             result.result = new { data = list };
 
-            return Ok(new XResult<APIResult>(result));
+            return Ok(new BaseResponseBody<APIResult>(result));
         }
 
         private List<EmailExist> SelectData(string tb_id, string email)

@@ -31,7 +31,7 @@ namespace melsafen.Controllers
 
                 List<Building> buildings = SelectBuilding(sqlCommand);
                 APIResult r = new APIResult { success = true, errorMessage = "", result = buildings };
-                return Ok(new b<APIResult>(r));
+                return Ok(new BaseResponseBody<APIResult>(r));
             }
 
             if (target.ToLowerInvariant() == "department")
@@ -40,7 +40,7 @@ namespace melsafen.Controllers
 
                 List<Department> departments = SelectDepartment(sqlCommand);
                 APIResult r = new APIResult { success = true, errorMessage = "", result = departments };
-                return Ok(new b<APIResult>(r));
+                return Ok(new BaseResponseBody<APIResult>(r));
             }
 
             return NotFound();
@@ -64,7 +64,7 @@ namespace melsafen.Controllers
 
                 List<Building> buildings = SelectBuilding(sqlCommand);
                 APIResult r = new APIResult { success = true, errorMessage = "", result = buildings };
-                return Ok(new b<APIResult>(r));
+                return Ok(new BaseResponseBody<APIResult>(r));
             }
 
             if (target.ToLowerInvariant() == "department")
@@ -74,7 +74,7 @@ namespace melsafen.Controllers
 
                 List<Department> departments = SelectDepartment(sqlCommand);
                 APIResult r = new APIResult { success = true, errorMessage = "", result = departments };
-                return Ok(new b<APIResult>(r));
+                return Ok(new BaseResponseBody<APIResult>(r));
             }
 
             return NotFound();
@@ -102,11 +102,11 @@ namespace melsafen.Controllers
                 APIResult r = new APIResult { success = dr.isSuccess, errorMessage = dr.errorMessage };
                 if (r.success)
                 {
-                    return Ok(new b<APIResult>(r));
+                    return Ok(new BaseResponseBody<APIResult>(r));
                 }
                 else
                 {
-                    return StatusCode(500, new b<APIResult>(r));
+                    return StatusCode(500, new BaseResponseBody<APIResult>(r));
                 }
             }
 
@@ -116,7 +116,7 @@ namespace melsafen.Controllers
             //Sample keyword
             List<BaseEmployee> baseEmployees = SelectEmployee(employee);
             APIResult re = new APIResult { success = true, errorMessage = "", result = baseEmployees };
-            return Ok(new b<APIResult>(re));
+            return Ok(new BaseResponseBody<APIResult>(re));
         }
 
         /// <summary>
@@ -135,11 +135,11 @@ namespace melsafen.Controllers
             APIResult r = new APIResult { success = dr.isSuccess, errorMessage = dr.errorMessage };
             if (r.success)
             {
-                return Ok(new b<APIResult>(r));
+                return Ok(new BaseResponseBody<APIResult>(r));
             }
             else
             {
-                return StatusCode(500, new b<APIResult>(r));
+                return StatusCode(500, new BaseResponseBody<APIResult>(r));
             }
         }
 
@@ -159,11 +159,11 @@ namespace melsafen.Controllers
             APIResult r = new APIResult { success = dr.isSuccess, errorMessage = dr.errorMessage };
             if (r.success)
             {
-                return Ok(new b<APIResult>(r));
+                return Ok(new BaseResponseBody<APIResult>(r));
             }
             else
             {
-                return StatusCode(500, new b<APIResult>(r));
+                return StatusCode(500, new BaseResponseBody<APIResult>(r));
             }
         }
 

@@ -17,7 +17,7 @@ namespace melsafen.Controllers
         {
             string data = InsertData(info.tb_id, info.account, info.password,info.name, info.birth, info.phone, info.address);
             APIResult r = new APIResult { success = true, result = data };
-            return Ok(new b<APIResult>(r));
+            return Ok(new BaseResponseBody<APIResult>(r));
         }
 
         private string InsertData(string tb_id, string account, string password, string name, string birth, string phone, string address)

@@ -25,7 +25,7 @@ namespace melsafen.Controllers
 
             List<HousingFile> housingFiles = GetSelectHousingFile(housingFile);
             APIResult r = new APIResult { success = true, errorMessage = "", result = housingFiles };
-            return Ok(new b<APIResult>(r));
+            return Ok(new BaseResponseBody<APIResult>(r));
         }
 
         /// <summary>
@@ -50,11 +50,11 @@ namespace melsafen.Controllers
                 APIResult r = new APIResult { success = dr.isSuccess, errorMessage = dr.errorMessage };
                 if (r.success)
                 {
-                    return Ok(new b<APIResult>(r));
+                    return Ok(new BaseResponseBody<APIResult>(r));
                 }
                 else
                 {
-                    return StatusCode(500, new b<APIResult>(r));
+                    return StatusCode(500, new BaseResponseBody<APIResult>(r));
                 }
             }
 
@@ -63,11 +63,11 @@ namespace melsafen.Controllers
             APIResult res = new APIResult { success = dbr.isSuccess, errorMessage = dbr.errorMessage };
             if (res.success)
             {
-                return Ok(new b<APIResult>(res));
+                return Ok(new BaseResponseBody<APIResult>(res));
             }
             else
             {
-                return StatusCode(500, new b<APIResult>(res));
+                return StatusCode(500, new BaseResponseBody<APIResult>(res));
             }
         }
 
@@ -87,11 +87,11 @@ namespace melsafen.Controllers
             APIResult r = new APIResult { success = dr.isSuccess, errorMessage = dr.errorMessage };
             if (r.success)
             {
-                return Ok(new b<APIResult>(r));
+                return Ok(new BaseResponseBody<APIResult>(r));
             }
             else
             {
-                return StatusCode(500, new b<APIResult>(r));
+                return StatusCode(500, new BaseResponseBody<APIResult>(r));
             }
         }
 

@@ -37,25 +37,25 @@ namespace melsafen.Controllers
                     apiResult.success = true;
                     apiResult.errorMessage = "";
                     apiResult.result = new ResultData<User>(user);
-                    return Ok(new Answer<APIResult>(apiResult));
+                    return Ok(new BaseResponseBody<APIResult>(apiResult));
 
                 case LoginStatus.UserNotFound:
                     apiResult.success = false;
                     apiResult.errorMessage = "User Not Found";
                     apiResult.result = new ResultData<User>(user);
-                    return Unauthorized(new Answer<APIResult>(apiResult));
+                    return Unauthorized(new BaseResponseBody<APIResult>(apiResult));
 
                 case LoginStatus.InvalidUser:
                     apiResult.success = false;
                     apiResult.errorMessage = "User Invalid";
                     apiResult.result = new ResultData<User>(user);
-                    return Unauthorized(new Answer<APIResult>(apiResult));
+                    return Unauthorized(new BaseResponseBody<APIResult>(apiResult));
 
                 case LoginStatus.PasswordError:
                     apiResult.success = false;
                     apiResult.errorMessage = "Password Error";
                     apiResult.result = new ResultData<User>(user);
-                    return Unauthorized(new Answer<APIResult>(apiResult));
+                    return Unauthorized(new BaseResponseBody<APIResult>(apiResult));
 
                 default:
                     return NotFound();

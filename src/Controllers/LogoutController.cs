@@ -19,13 +19,13 @@ namespace melsafen.Controllers
             {
                 apiResult.success = true;
                 apiResult.errorMessage = "";
-                return Ok(new Answer<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
             }
             else
             {
                 apiResult.success = false;
                 apiResult.errorMessage = "";
-                return Ok(new Answer<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
             }
         }
 

@@ -53,7 +53,7 @@ namespace melsafen.Controllers
                 apiResult.errorMessage = "";
                 apiResult.result = result;
 
-                return Ok(new Answer<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
             }
             return NotFound();
         }

@@ -53,7 +53,7 @@ namespace melsafen.Controllers
                 apiResult.result = basePatientLogList;
             }
 
-            return Ok(new ResultObject<Model.APIResult>(apiResult));
+            return Ok(new BaseResponseBody<Model.APIResult>(apiResult));
 
         }
 
@@ -77,7 +77,7 @@ namespace melsafen.Controllers
                     result = patientLogResult
                 };
 
-                return Ok(new ResultObject<Model.APIResult>(apiResult));
+                return Ok(new BaseResponseBody<Model.APIResult>(apiResult));
             }
 
             return NotFound();
@@ -122,15 +122,15 @@ namespace melsafen.Controllers
             else
             {
                 apiResult.errorMessage = "action error";
-                return BadRequest(new ResultObject<Model.APIResult>(apiResult));
+                return BadRequest(new BaseResponseBody<Model.APIResult>(apiResult));
             }
 
             if (apiResult.success)
             {
-                return Ok(new ResultObject<Model.APIResult>(apiResult));
+                return Ok(new BaseResponseBody<Model.APIResult>(apiResult));
             }
             
-            return StatusCode(500, new ResultObject<Model.APIResult>(apiResult));
+            return StatusCode(500, new BaseResponseBody<Model.APIResult>(apiResult));
             
         }
 
@@ -430,7 +430,7 @@ namespace melsafen.Controllers
                 apiResult.errorMessage = "keyword error";
             }
 
-            return Ok(new ResultObject<Model.APIResult>(apiResult));
+            return Ok(new BaseResponseBody<Model.APIResult>(apiResult));
         }
 
         private List<Model.Room> SelectBed(string sqlCommand)
@@ -490,9 +490,9 @@ namespace melsafen.Controllers
             {
                 success = true,
                 errorMessage = "",
-                result = new ArrayResult<List<Model.PS_response>>(ls)
+                result = new ResultData<List<Model.PS_response>>(ls)
             };
-            return new OkObjectResult(new ResultObject<Model.APIResult>(o));
+            return new OkObjectResult(new BaseResponseBody<Model.APIResult>(o));
         }
 
         private List<Model.PS_response> SelectPatientStatus(string tb_id, string user_lv, string tb_careuser, string user_range)

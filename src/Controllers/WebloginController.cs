@@ -36,13 +36,13 @@ namespace melsafen.Controllers
             {
                 apiResult.success = result.Success;
                 apiResult.errorMessage = "";
-                return Ok(new AppResult<APIResult>(apiResult));
+                return Ok(new BaseResponseBody<APIResult>(apiResult));
             }
             else
             {
                 apiResult.success = result.Success;
                 apiResult.errorMessage = "User Not Found";
-                return Unauthorized(new AppResult<APIResult>(apiResult));
+                return Unauthorized(new BaseResponseBody<APIResult>(apiResult));
             }
         }
 
