@@ -1,4 +1,3 @@
-using melsafen.Controllers;
 using melsafen.Manager;
 using melsafen.Model;
 using Microsoft.AspNetCore.Mvc;
@@ -28,10 +27,10 @@ namespace melsafen.Controllers
         {
             APIResult apiResult = new APIResult();
 
-            LoginStatus isValid = AuthenticateUser(loginUser);
+            LoginStatus loginStatus = AuthenticateUser(loginUser);
             User user = loginUser;
 
-            switch (isValid)
+            switch (loginStatus)
             {
                 case LoginStatus.Success:
                     apiResult.success = true;

@@ -44,7 +44,7 @@ namespace melsafen.Controllers
                     try
                     {
                         int result = MySqlcomm.ExecuteNonQuery();
-                        return result > 0 ? true : false;
+                        return result > 0;
                     }
                     catch (System.Exception)
                     {

@@ -29,19 +29,19 @@ namespace melsafen.Controllers
 
         // POST api/<NavbarLvController>
         [HttpPost]
-        public IActionResult Post([FromBody] NavbarLv LoginResult)
+        public IActionResult Post([FromBody] NavbarLv login)
         {
             APIResult apiResult = new APIResult();
-            NavbarLvResult navbarlv = SelectNavbarLv(LoginResult.loginUser, LoginResult.loginPw);
-            LoginResult.Success = LoginResult.Success && navbarlv.user_lv != null; // the flag sent is checked against the login
-            if (LoginResult.Success)
+            NavbarLvResult navbarlv = SelectNavbarLv(login.loginUser, login.loginPw);
+            login.Success = login.Success && navbarlv.user_lv != null; // the flag sent is checked against the login
+            if (login.Success)
             {
-                apiResult.success = LoginResult.Success;
+                apiResult.success = login.Success;
                 apiResult.errorMessage = "";
                 apiResult.result = new { user_lv = navbarlv.user_lv, user_range = navbarlv.user_range, user_team = navbarlv.user_team, user_name = navbarlv.user_name };
                 return Ok(new { apiResult });
             }
-            apiResult.success = LoginResult.Success;
+            apiResult.success = login.Success;
             apiResult.errorMessage = "Navbar_LV Not Found";
             return Unauthorized(new { apiResult });
 

@@ -21,11 +21,11 @@ namespace melsafen.Controllers
         {
             string i_database = dbSetting.i_db.ToString();
 
-            string[] c = melsafen.Manager.FileManager.GetDatabase();
-            String databaseInfo =c[0] + ";" + c[1] + ";database=" + i_database + ";" + c[3] + ";" + c[4] + ";" + c[5];
+            string[] args = FileManager.GetDatabase();
+            String databaseInfo =args[0] + ";" + args[1] + ";database=" + i_database + ";" + args[3] + ";" + args[4] + ";" + args[5];
 
             //sql
-            System.String s = @"SELECT v.tb_deviceid FROM
+            System.String sql = @"SELECT v.tb_deviceid FROM
                                (
                                 SELECT tb_deviceid FROM v_alarmshow WHERE ACTION = 'SHOW'
                                 UNION ALL
@@ -35,26 +35,26 @@ namespace melsafen.Controllers
                                 ) v
                               GROUP BY v.tb_deviceid;";
             //使用哪些功能
-            string[] f = dbSetting.function_name.ToString().Split(",");
+            string[] functions = dbSetting.function_name.Split(",");
             DataSet ds = new DataSet();
             DataTable dt = new DataTable();
             DataTable dt_body = new DataTable();
             DataTable dt_set = new DataTable();
             DataTable dt_leave = new DataTable();
             //下放功能
-            for (int i = 0; i < f.Length; i++)
+            for (int i = 0; i < functions.Length; i++)
             {
-                if (f[i] == "f_body")
+                if (functions[i] == "f_body")
                 {
-                    s += "SELECT * FROM v_alarmshow WHERE Action = 'SHOW';";
+                    sql += "SELECT * FROM v_alarmshow WHERE Action = 'SHOW';";
                 }
-                if (f[i] == "f_setting")
+                if (functions[i] == "f_setting")
                 {
-                    s += "SELECT * FROM v_settingshow WHERE Action = 'SHOW';";
+                    sql += "SELECT * FROM v_settingshow WHERE Action = 'SHOW';";
                 }
-                if (f[i] == "f_leave")
+                if (functions[i] == "f_leave")
                 {
-                    s += "SELECT * FROM v_statusshow WHERE Action = 'SHOW' AND in_out = 'in';";
+                    sql += "SELECT * FROM v_statusshow WHERE Action = 'SHOW' AND in_out = 'in';";
                 }
 
             }
@@ -65,7 +65,7 @@ namespace melsafen.Controllers
                 {
                     con_getmetrial.Open();
 
-                    using (MySqlCommand cmd_userinfo = new MySqlCommand(s, con_getmetrial))
+                    using (MySqlCommand cmd_userinfo = new MySqlCommand(sql, con_getmetrial))
                     {
                         using (MySqlDataAdapter adapter = new MySqlDataAdapter(cmd_userinfo))
                         {
@@ -280,7 +280,7 @@ namespace melsafen.Controllers
                     };
 
                     //get user token
-                    s = "SELECT tb_id, user_token FROM v_usertoken WHERE area = @area AND (team = @team OR team = 'all') GROUP BY user_token";
+                    sql = "SELECT tb_id, user_token FROM v_usertoken WHERE area = @area AND (team = @team OR team = 'all') GROUP BY user_token";
                     DataTable dt_token = new DataTable();
 
                     
@@ -291,7 +291,7 @@ namespace melsafen.Controllers
                         {
                             con_getmetrial.Open();
 
-                            using (MySqlCommand cmd_userinfo = new MySqlCommand(s, con_getmetrial))
+                            using (MySqlCommand cmd_userinfo = new MySqlCommand(sql, con_getmetrial))
                             {
                                 cmd_userinfo.Parameters.AddWithValue("@area", alarmLog.area ?? "");
                                 cmd_userinfo.Parameters.AddWithValue("@team", alarmLog.careUser ?? "");
@@ -341,8 +341,8 @@ namespace melsafen.Controllers
         }
         private DatabaseResult UpdateError(AlarmLog alarmLog)
         {
-            string s = "UPDATE tb_error SET p_status = 'Y' WHERE tb_no = '" + (alarmLog.tb_no == null ? "" : MySqlHelper.EscapeString(alarmLog.tb_no.ToString())) + "'";
-            return DatabaseManager.ExecuteNonQuery( s);
+            string sql = "UPDATE tb_error SET p_status = 'Y' WHERE tb_no = '" + (alarmLog.tb_no == null ? "" : MySqlHelper.EscapeString(alarmLog.tb_no)) + "'";
+            return DatabaseManager.ExecuteNonQuery( sql);
         }
     }
 }

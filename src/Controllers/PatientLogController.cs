@@ -486,13 +486,13 @@ namespace melsafen.Controllers
         public IActionResult Post([FromBody] Model.PatientStatus ps)
         {
             List<Model.PS_response> ls = SelectPatientStatus(ps.tb_id, ps.user_lv, ps.tb_careuser, ps.user_range);
-            var o = new Model.APIResult
+            var apiResult = new Model.APIResult
             {
                 success = true,
                 errorMessage = "",
                 result = new ResultData<List<Model.PS_response>>(ls)
             };
-            return new OkObjectResult(new BaseResponseBody<Model.APIResult>(o));
+            return new OkObjectResult(new BaseResponseBody<Model.APIResult>(apiResult));
         }
 
         private List<Model.PS_response> SelectPatientStatus(string tb_id, string user_lv, string tb_careuser, string user_range)

@@ -30,14 +30,14 @@ namespace melsafen.Controllers
 
         private List<PPS_response> SelectPatientStatus(string tb_id, string device_id, string ipuser_id)
         {
-            var installationID = FileManager.GetDatabaseInfoID(tb_id);
+            var databaseInfo = FileManager.GetDatabaseInfoID(tb_id);
             var deviceCondition = "";
             var conditionValues = new Dictionary<string, object>();
             DataTable dtUsageList = new DataTable();
             var sqlSelectDeviceID = "SELECT tb_ipuserid, tb_deviceid, in_date, out_date FROM tb_usagelist WHERE (tb_ipuserid = @ipuser_id AND out_date IS NOT NULL AND tb_status = 'N') OR (tb_ipuserid = @ipuser_id AND tb_status = 'Y') ORDER BY tb_no";
             try
             {
-                using (MySqlConnection conn = new MySqlConnection(installationID))
+                using (MySqlConnection conn = new MySqlConnection(databaseInfo))
                 {
                     conn.Open();
                     using (MySqlCommand cmd = new MySqlCommand(sqlSelectDeviceID, conn))
@@ -88,7 +88,7 @@ namespace melsafen.Controllers
               "              ON a.tb_deviceID = d.deviceID\r\n" +
               "              WHERE (" + deviceCondition + ") AND a.tb_devicetime > DATE_SUB(DATE_FORMAT(NOW(),'%Y-%m-%d %H'), INTERVAL 5 HOUR) GROUP BY tb_hour ORDER BY MAX(a.tb_devicetime) DESC";
             var data = new List<PPS_response>();
-            using (MySqlConnection conn = new MySqlConnection(installationID))
+            using (MySqlConnection conn = new MySqlConnection(databaseInfo))
             {
                 conn.Open();
                 using (MySqlCommand cmd = new MySqlCommand(sqlCommand, conn))
@@ -119,7 +119,7 @@ namespace melsafen.Controllers
             DataTable dtPPS = new DataTable();
             try
             {
-                using (MySqlConnection conn = new MySqlConnection(installationID))
+                using (MySqlConnection conn = new MySqlConnection(databaseInfo))
                 {
                     conn.Open();
                     using (MySqlCommand cmd = new MySqlCommand(sqlCommand, conn))

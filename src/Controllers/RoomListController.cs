@@ -54,8 +54,8 @@ namespace melsafen.Controllers
         private List<BaseGroupList> SelectGroupList(string sqlCommand, string unit, string teamID)
         {
             var data = new List<BaseGroupList>();
-            var installationID = FileManager.GetDatabaseInfo();
-            using (MySqlConnection conn = new MySqlConnection(installationID))
+            var databaseInfo = FileManager.GetDatabaseInfo();
+            using (MySqlConnection conn = new MySqlConnection(databaseInfo))
             {
                 conn.Open();
                 using (MySqlCommand cmd = new MySqlCommand(sqlCommand, conn))
