@@ -31,8 +31,7 @@ namespace melsafen.Controllers
         [HttpPost]
         public List<Alarmshow> Post([FromBody] string value)
         {
-            List<Alarmshow> list = SelectAlarmList();
-            return list;
+            return SelectAlarmList();
         }
 
         private List<Alarmshow> SelectAlarmList()

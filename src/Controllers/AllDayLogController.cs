@@ -160,13 +160,11 @@ namespace melsafen.Controllers
                     }
                 }
 
-                DataTable dtline1 = new DataTable();
-                dtline1 = dtTemp.Clone();
+                DataTable dtline1 = dtTemp.Clone();
                 dtline1.ImportRow(dtLine.Rows[0]);
                 //依序檢查是否有空白行，且檢查是否重複行
                 for (int line = 1; line < dtLine.Rows.Count; line++)
                 {
-                    DataRow get = dtline1.NewRow();
                     //列是否為空白狀態
                     if (dtLine.Rows[line]["床號"].ToString().Trim().Length > 0)
                     {
@@ -194,11 +192,9 @@ namespace melsafen.Controllers
                 }
 
                 //刪除不同行，但count為0的所有行
-                DataTable dtline2 = new DataTable();
-                dtline2 = dtline1.Clone();
+                DataTable dtline2 = dtline1.Clone();
                 for (int line = 0; line < dtline1.Rows.Count; line++)
                 {
-                    DataRow get = dtline2.NewRow();
                     //列是否為空白狀態
                     if (dtline1.Rows[line]["床號"].ToString().Trim().Length > 0 && dtline1.Rows[line]["count"].ToString().Trim() != "0")
                     {

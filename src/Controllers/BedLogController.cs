@@ -34,10 +34,7 @@ namespace melsafen.Controllers
         private List<BedLog_Data> SelectData(string customer, string deviceID, string Start_Date, string End_Date)
         {
             string connectionString = FileManager.GetDatabaseInfoID(customer);
-            string deviceid = "";
-            
-            DataTable orgtb = new DataTable();
-            
+
             string sqlstring = $@"SELECT 
 	                            日期,
 	                            時間,
@@ -80,7 +77,6 @@ namespace melsafen.Controllers
                             }
                         }
                     }
-                    deviceid = deviceid.Substring(0, Math.Max(deviceid.Length - 2, 0));
                     conn.Close();
                 }
             }

@@ -34,9 +34,6 @@ namespace melsafen.Controllers
         private List<BedStatus_Data> SelectData(string customer, string deviceID, string Start_Date, string End_Date)
         {
             string connectionString = FileManager.GetDatabaseInfoID(customer);
-            string deviceid = "";
-
-            DataTable orgtb = new DataTable();
 
             string sqlstring = $@"SELECT 
 	                            日期,
@@ -76,7 +73,6 @@ namespace melsafen.Controllers
                             }
                         }
                     }
-                    deviceid = deviceid.Substring(0, Math.Max(deviceid.Length - 2, 0));
                     conn.Close();
                 }
 

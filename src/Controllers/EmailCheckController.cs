@@ -35,7 +35,6 @@ namespace melsafen.Controllers
         {
             string conn = FileManager.GetDatabaseInfoID(tb_id);
 
-            string result = "";
             DataTable dt = new DataTable();
             string sql = "SELECT * FROM tb_familyUser WHERE tb_account = @email";
             List<EmailExist> list = new List<EmailExist>();
@@ -68,7 +67,6 @@ namespace melsafen.Controllers
                             }
                         }
                     }
-                    result = result.Substring(0, Math.Max(result.Length - 2, 0));
                     conn2.Close();
                 }
             }

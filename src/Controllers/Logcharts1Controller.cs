@@ -36,8 +36,7 @@ namespace melsafen.Controllers
             string yesterday = InData.in_out_date;
             string s_date = InData.in_s_date;
 
-            List<Charts> chartItems = SelectLogCharts1(deviceID, date, yesterday, s_date);
-            return chartItems;
+            return SelectLogCharts1(deviceID, date, yesterday, s_date);
         }
 
         private List<Charts> SelectLogCharts1(string deviceID, string in_date, string out_date, string s_date)
@@ -97,7 +96,7 @@ namespace melsafen.Controllers
                         {
                             DateTime chartTime = DateTime.Parse(reader["tb_devicetime"].ToString());
 
-                            String tmpTime = Convert.ToInt32(Convert.ToInt32(chartTime.Subtract(new DateTime(1970, 1, 1)).TotalSeconds)).ToString() + "000";
+                            String tmpTime = Convert.ToInt32(chartTime.Subtract(new DateTime(1970, 1, 1)).TotalSeconds).ToString() + "000";
 
                             if (i == 0)
                             {

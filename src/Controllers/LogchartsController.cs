@@ -43,7 +43,7 @@ namespace melsafen.Controllers
             out_date = InData.in_out_date;
             s_date = InData.in_s_date;
 
-            return SelectLogCharts(deviceID, in_date, out_date, s_date); ;
+            return SelectLogCharts(deviceID, in_date, out_date, s_date);
         }
 
         private List<Charts> SelectLogCharts(string deviceID, string in_date, string out_date, string s_date)
@@ -101,7 +101,7 @@ namespace melsafen.Controllers
                             DateTime dt = DateTime.Parse(dr["tb_devicetime"].ToString());
 
                             double second = dt.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
-                            long timeStamp = Convert.ToInt32(Convert.ToInt32(second));
+                            long timeStamp = Convert.ToInt32(second);
                             string milSecond = timeStamp.ToString() + "000";
 
 

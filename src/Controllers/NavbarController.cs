@@ -31,8 +31,7 @@ namespace melsafen.Controllers
         [HttpPost]
         public List<Navbar> Post([FromBody] InUserLv userlv)
         {
-            List<Navbar> n_list = NavbarUseLv(userlv.user_lv);
-            return n_list;
+            return NavbarUseLv(userlv.user_lv);
         }
 
         private List<Navbar> NavbarUseLv(int user_lv)

@@ -562,7 +562,7 @@ namespace melsafen.Controllers
                             gender = "女";
                         }
                         //離床狀態判斷
-                        if (reader["status"].ToString().ToString().Trim().Length == 0)
+                        if (reader["status"].ToString().Trim().Length == 0)
                         {
                             device_color = "gray";  //離床
                         }

@@ -184,12 +184,10 @@ namespace melsafen.Controllers
                 }
 
                 //清除雷同日期
-                DataTable dt1_2 = new DataTable();
-                dt1_2 = dt1.Clone();
+                DataTable dt1_2 = dt1.Clone();
                 dt1_2.ImportRow(dt1_1.Rows[0]);
                 for (int i = 1; i < dt1_1.Rows.Count; i++)
                 {
-                    DataRow dr1_1 = dt1_2.NewRow();
                     if (dt1_1.Rows[i]["床號"].ToString().Trim().Length > 0)
                     {
                         bool iIgnore = false;
@@ -213,11 +211,9 @@ namespace melsafen.Controllers
                 }
 
                 //清除零值部分
-                DataTable dt1_3 = new DataTable();
-                dt1_3 = dt1_2.Clone();
+                DataTable dt1_3 = dt1_2.Clone();
                 for (int k = 0; k < dt1_2.Rows.Count; k++)
                 {
-                    DataRow dr1_1 = dt1_3.NewRow();
                     if (dt1_2.Rows[k]["床號"].ToString().Trim().Length > 0 && dt1_2.Rows[k]["count"].ToString().Trim() != "0")
                     {
                         dt1_3.ImportRow(dt1_2.Rows[k]);
@@ -225,7 +221,6 @@ namespace melsafen.Controllers
                 }
                 
 
-                int iCount = dt1_3.Rows.Count;
                 //調整查詢天數
                 string selectDate = Convert.ToDateTime(selectTime).ToString("yyyy-MM-dd");
                 DataRow[] drs = dt1_3.Select("日期 = '" + selectDate + "'");
@@ -244,7 +239,7 @@ namespace melsafen.Controllers
                 string time_end = time_zone.Split('~')[1];
                 if (DateTime.Parse(time_start) > DateTime.Parse(time_end))
                 {                
-                    sql_date_start = sql_date_start = DateTime.Parse(sql_date_start).AddDays(-1).ToString("yyyy-MM-dd") + " " + time_start ;                    
+                    sql_date_start = DateTime.Parse(sql_date_start).AddDays(-1).ToString("yyyy-MM-dd") + " " + time_start ;                    
                 }
                 else if(DateTime.Parse(time_start) < DateTime.Parse(time_end))
                 {
@@ -366,7 +361,6 @@ namespace melsafen.Controllers
                         int_REM = 0;
                         int_Light = 0;
                         int_Deep = 0;
-                        int countRow = dt3.Rows.Count; //測試讀到的數量
                         average_motion = Convert.ToInt32(dt3.Rows[0]["motion"].ToString());
                         average_heart = Convert.ToInt32(dt3.Rows[0]["heart"].ToString());
                         average_breath = Convert.ToInt32(dt3.Rows[0]["breath"].ToString());
@@ -546,7 +540,7 @@ namespace melsafen.Controllers
                     data[i] = data[i].Substring(0, data[i].Length - 1);
                     SleepAnalysisData2 data2 = new SleepAnalysisData2()
                     {
-                        value = data[i].ToString(),
+                        value = data[i],
                     };
                     dics.Add(data2);
                 }

@@ -34,8 +34,7 @@ namespace melsafen.Controllers
         {
             string deviceID = history.s_roomID;
             string s_user = history.s_userID;
-            List<HistoryPost> lstHistorys = SelectUseHistory(deviceID, s_user);
-            return lstHistorys;
+            return SelectUseHistory(deviceID, s_user);
         }
 
         private List<HistoryPost> SelectUseHistory(string roomid, string userno)
